@@ -3,6 +3,7 @@ using MimeKit;
 using System.Xml;
 using System.Text.RegularExpressions;
 using System;
+using System.IO;
 
 namespace MailKit.Extensions
 {
@@ -95,7 +96,7 @@ namespace MailKit.Extensions
             var doc = new XmlDocument();
             // Throws if the file is missing; this happens outside the try, so the exception
             // reaches the caller.
-            doc.Load(_appFolder + "\\BounceSignatures.xml");
+            doc.Load(Path.Combine(_appFolder, "BounceSignatures.xml"));
 
             foreach (XmlElement xn in doc.GetElementsByTagName("signature"))
             {
