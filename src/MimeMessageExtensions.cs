@@ -88,7 +88,8 @@ namespace MailKit.Extensions
 
         /// <summary>
         /// Level counts how many of the from, subject and body attributes of a signature match, so
-        /// it ranges 0 to 3; any exception, such as a null TextBody, ends the scan with false.
+        /// it ranges 0 to 3; a message with no plain-text body matches no body attribute, and any
+        /// exception ends the scan with false.
         /// </summary>
         private static bool CheckBouncePatterns(MimeMessage message, out BounceStatus bounceStatus, string _appFolder)
         {
@@ -114,7 +115,7 @@ namespace MailKit.Extensions
                     if (message.Subject != null && xn.GetAttribute("subject").Trim() != "" && message.Subject.IndexOf(xn.GetAttribute("subject")) != -1)
                         bounceStatus.Level = bounceStatus.Level + 1;
 
-                    if (xn.GetAttribute("body").Trim() != "" && message.TextBody.IndexOf(xn.GetAttribute("body")) != -1)
+                    if (message.TextBody != null && xn.GetAttribute("body").Trim() != "" && message.TextBody.IndexOf(xn.GetAttribute("body")) != -1)
                         bounceStatus.Level = bounceStatus.Level + 1;
 
                     if (bounceStatus.Level < level)
@@ -125,7 +126,7 @@ namespace MailKit.Extensions
                     if (bounceStatus.Level > 0)
                     {
                         var start = 0;
-                        var body = message.TextBody;
+                        var body = message.TextBody ?? string.Empty;
 
                         // if we can find the <string> section
                         if (xn.GetAttribute("body") != string.Empty)
