@@ -18,6 +18,10 @@ namespace MailKit.Extensions
                 try
                 {
                     var numberOfMessages = client.GetMessageCount();
+                    if (numberOfMessages == 0)
+                    {
+                        return new List<MimeMessage>();
+                    }
                     if (count > numberOfMessages)
                     {
                         return client.GetMessages(0, numberOfMessages);
@@ -44,6 +48,10 @@ namespace MailKit.Extensions
                 try
                 {
                     var numberOfMessages = client.GetMessageCount();
+                    if (numberOfMessages == 0)
+                    {
+                        return new List<MimeMessage>();
+                    }
                     if (count > numberOfMessages)
                     {
                         return client.GetMessages(0, numberOfMessages);

@@ -56,6 +56,10 @@ namespace MailKit.Extensions.Tests
                 Assert.Equal(Numbered(10, 12), Subjects(client.GetLastMessages(3)));
                 Assert.Equal(Numbered(1, 12), Subjects(client.GetLastMessages(MailServer.Total + 5)));
             }
+            using (var empty = server.Pop3("empty" + Guid.NewGuid().ToString("N")))
+            {
+                Assert.Empty(empty.GetLastMessages(3));
+            }
         }
 
         [Fact]
@@ -65,6 +69,10 @@ namespace MailKit.Extensions.Tests
             {
                 Assert.Equal(Numbered(1, 3), Subjects(client.GetFirstMessages(3)));
                 Assert.Equal(Numbered(1, 12), Subjects(client.GetFirstMessages(MailServer.Total + 5)));
+            }
+            using (var empty = server.Pop3("empty" + Guid.NewGuid().ToString("N")))
+            {
+                Assert.Empty(empty.GetFirstMessages(3));
             }
         }
 

@@ -41,11 +41,12 @@ namespace MailKit.Extensions.Tests
             return client;
         }
 
-        public Pop3Client Pop3()
+        /// <summary>Logs in as the filled user, or as another user such as a new one whose mailbox is empty.</summary>
+        public Pop3Client Pop3(string mailbox = null)
         {
             var client = new Pop3Client();
             client.Connect("127.0.0.1", 10110, SecureSocketOptions.None);
-            client.Authenticate(user, "secret");
+            client.Authenticate(mailbox ?? user, "secret");
             return client;
         }
     }
