@@ -34,7 +34,7 @@ namespace MailKit.Extensions
         /// Checks run in order Yahoo DKIM, Gmail/Hotmail headers, then the signature file; the
         /// first that reports success decides the result.
         /// </summary>
-        public static BounceStatus GetBounceStatus(this MimeMessage message, string _appFolder)
+        public static BounceStatus GetBounceStatus(this MimeMessage message, string appFolder)
         {
             BounceStatus bounceStatus;
 
@@ -50,7 +50,7 @@ namespace MailKit.Extensions
             }
 
             // general check using the XML bounce patterns
-            if (CheckBouncePatterns(message, out bounceStatus, _appFolder))
+            if (CheckBouncePatterns(message, out bounceStatus, appFolder))
                 return bounceStatus;
 
             // Reached only when the pattern check failed, so bounceStatus is the partial result
@@ -91,13 +91,13 @@ namespace MailKit.Extensions
         /// it ranges 0 to 3; a message with no plain-text body matches no body attribute, and any
         /// exception ends the scan with false.
         /// </summary>
-        private static bool CheckBouncePatterns(MimeMessage message, out BounceStatus bounceStatus, string _appFolder)
+        private static bool CheckBouncePatterns(MimeMessage message, out BounceStatus bounceStatus, string appFolder)
         {
             bounceStatus = new BounceStatus();
             var doc = new XmlDocument();
             // Throws if the file is missing; this happens outside the try, so the exception
             // reaches the caller.
-            doc.Load(Path.Combine(_appFolder, "BounceSignatures.xml"));
+            doc.Load(Path.Combine(appFolder, "BounceSignatures.xml"));
 
             foreach (XmlElement xn in doc.GetElementsByTagName("signature"))
             {
