@@ -18,15 +18,15 @@ namespace MailKit.Extensions
                 try
                 {
                     var messageList = new List<MimeMessage>();
-                    var emailInbox = client.GetFolder(mailFolder);
-                    emailInbox.Open(MailKit.FolderAccess.ReadWrite);
+                    var folder = client.GetFolder(mailFolder);
+                    folder.Open(MailKit.FolderAccess.ReadWrite);
 
-                    var messageTotal = emailInbox.Count;
+                    var messageTotal = folder.Count;
                     if (count > messageTotal)
                     {
                         // When count exceeds the total, the whole folder is returned; note a count
                         // equal to the total takes the loop instead.
-                        emailInbox.ToList().ForEach(msg => messageList.Add(msg));
+                        folder.ToList().ForEach(msg => messageList.Add(msg));
                         messageList.Reverse();
                         return messageList;
                     }
@@ -35,7 +35,7 @@ namespace MailKit.Extensions
                     // down to 15.
                     for (var i = messageTotal - 1; i >= messageTotal - count; i--)
                     {
-                        messageList.Add(emailInbox.GetMessage(i));
+                        messageList.Add(folder.GetMessage(i));
                     }
                     return messageList;
                 }
@@ -58,19 +58,19 @@ namespace MailKit.Extensions
                 try
                 {
                     var messageList = new List<MimeMessage>();
-                    var emailInbox = client.GetFolder(mailFolder);
-                    emailInbox.Open(MailKit.FolderAccess.ReadWrite);
+                    var folder = client.GetFolder(mailFolder);
+                    folder.Open(MailKit.FolderAccess.ReadWrite);
 
-                    var messageTotal = emailInbox.Count;
+                    var messageTotal = folder.Count;
                     if (count > messageTotal)
                     {
-                        emailInbox.ToList().ForEach(msg => messageList.Add(msg));
+                        folder.ToList().ForEach(msg => messageList.Add(msg));
                         return messageList;
                     }
 
                     for (var i = 0; i < count; i++)
                     {
-                        messageList.Add(emailInbox.GetMessage(i));
+                        messageList.Add(folder.GetMessage(i));
                     }
                     return messageList;
                 }
