@@ -65,12 +65,12 @@ namespace MailKit.Extensions
         {
             var returnPath = message.Headers.FirstOrDefault(header => header.Field == "Return-Path");
 
-            var headerFirstOrDefault = message.Headers.FirstOrDefault(header => header.Field == "X-Failed-Recipients");
+            var failedRecipients = message.Headers.FirstOrDefault(header => header.Field == "X-Failed-Recipients");
 
             bounceStatus = new BounceStatus();
 
             // X-Failed-Recipients contains an email address => it's a bounce
-            if (headerFirstOrDefault != null && headerFirstOrDefault.Value != null)
+            if (failedRecipients != null && failedRecipients.Value != null)
             {
                 bounceStatus.Level = 3;
                 return true;
@@ -99,7 +99,7 @@ namespace MailKit.Extensions
             // reaches the caller.
             doc.Load(Path.Combine(appFolder, "BounceSignatures.xml"));
 
-            foreach (XmlElement xn in doc.GetElementsByTagName("signature"))
+            foreach (XmlElement signature in doc.GetElementsByTagName("signature"))
             {
                 try
                 {
@@ -108,14 +108,14 @@ namespace MailKit.Extensions
                     bounceStatus.Level = 0;
 
                     // check in sender field that contains "MAILER DAEMON" or something
-                    if (xn.GetAttribute("from").Trim() != "" && message.From.ToString().IndexOf(xn.GetAttribute("from")) != -1)
+                    if (signature.GetAttribute("from").Trim() != "" && message.From.ToString().IndexOf(signature.GetAttribute("from")) != -1)
                         bounceStatus.Level = bounceStatus.Level + 1;
 
                     // null pointer fix
-                    if (message.Subject != null && xn.GetAttribute("subject").Trim() != "" && message.Subject.IndexOf(xn.GetAttribute("subject")) != -1)
+                    if (message.Subject != null && signature.GetAttribute("subject").Trim() != "" && message.Subject.IndexOf(signature.GetAttribute("subject")) != -1)
                         bounceStatus.Level = bounceStatus.Level + 1;
 
-                    if (message.TextBody != null && xn.GetAttribute("body").Trim() != "" && message.TextBody.IndexOf(xn.GetAttribute("body")) != -1)
+                    if (message.TextBody != null && signature.GetAttribute("body").Trim() != "" && message.TextBody.IndexOf(signature.GetAttribute("body")) != -1)
                         bounceStatus.Level = bounceStatus.Level + 1;
 
                     if (bounceStatus.Level < level)
@@ -129,8 +129,8 @@ namespace MailKit.Extensions
                         var body = message.TextBody ?? string.Empty;
 
                         // if we can find the <string> section
-                        if (xn.GetAttribute("body") != string.Empty)
-                            start = body.IndexOf(xn.GetAttribute("body"));
+                        if (signature.GetAttribute("body") != string.Empty)
+                            start = body.IndexOf(signature.GetAttribute("body"));
 
                         // A body pattern not found in the text gives -1; searching then starts
                         // from the top of the body.
