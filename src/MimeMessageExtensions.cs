@@ -159,8 +159,7 @@ namespace MailKit.Extensions
 
         private static bool CheckDkimHeader(MimeMessage message, out BounceStatus bounceStatus)
         {
-            var headers = message.Headers.ToList();
-            var signatureHeader = headers.FirstOrDefault(header => header.Field == "DKIM-Signature");
+            var signatureHeader = message.Headers.FirstOrDefault(header => header.Field == "DKIM-Signature");
 
             if (signatureHeader != null)
             {
